@@ -110,7 +110,7 @@ namespace BraviDor.SccmConnector
                 var sccmProgram = new SccmProgramModel
                 {
                     Name = program.Properties["ProgramName"].Value.ToString(),
-                    UniqueId = program.Properties["ProgramName"].Value.ToString(),
+                    UniqueId = program.Properties["PackageID"].Value + "-" + program.Properties["ProgramName"].Value,
                     PackageId = program.Properties["PackageID"].Value.ToString(),
                 };
 

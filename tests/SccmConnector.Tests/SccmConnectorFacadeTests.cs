@@ -63,17 +63,18 @@ namespace BraviDor.SccmConnector.Tests
                   <SMS_Package PackageID=""ABC00002"" Name=""Tools"" />
                   <SMS_Program PackageID=""ABC00002"" ProgramName=""Setup"" />
                   <SMS_Program PackageID=""ABC00009"" ProgramName=""Orphan"" />
-                  <SMS_Program PackageID=""ABC00001"" ProgramName=""Install"" />
+                  <SMS_Program PackageID=""ABC00001"" ProgramName=""Setup"" />
                   <SMS_Application CI_ID=""16777531"" LocalizedDisplayName=""Viewer"" PackageID=""ABC00003"" />
                   <SMS_Application CI_ID=""16777532"" LocalizedDisplayName=""Player"" PackageID=""ABC00004"" />
                 </namespace>");
 
             var programs = _facade.GetAllSccmPrograms(Variables(host));
 
-            Assert.Equal(new[] { "Tools-Setup", "-Orphan", "Editor-Install", "Viewer-16777531", "Player-16777532" },
+            Assert.Equal(new[] { "Tools-Setup", "-Orphan", "Editor-Setup", "Viewer-16777531", "Player-16777532" },
                 programs.Select(p => p.GetDisplayName()));
             Assert.Equal(new[] { "Tools", null, "Editor", "Viewer", "Player" }, programs.Select(p => p.PackageName));
             Assert.Equal(new[] { "ABC00002", "ABC00009", "ABC00001", "ABC00003", "ABC00004" }, programs.Select(p => p.PackageId));
+            Assert.Equal(programs.Count, programs.Select(p => p.UniqueId).Distinct().Count());
         }
 
         [Fact]
