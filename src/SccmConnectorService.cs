@@ -51,9 +51,10 @@ namespace BraviDor.SccmConnector
 
             const string className = "SMS_ProviderLocation";
             
-            var sccmLookupClass = new ManagementClass(managementScope, new ManagementPath(className), null);
+            using var sccmLookupClass = new ManagementClass(managementScope, new ManagementPath(className), null);
+            using var instanceCollection = sccmLookupClass.GetInstances();
             
-            var instances = sccmLookupClass.GetInstances().Cast<ManagementObject>().FirstOrDefault();
+            var instances = instanceCollection.Cast<ManagementObject>().FirstOrDefault();
 
             if (instances == null)
             {
@@ -76,9 +77,10 @@ namespace BraviDor.SccmConnector
             // Reads every package; programs are later matched to these by PackageID.
             var query = new WqlObjectQuery("select * from " + className);
 
-            var searcher = new ManagementObjectSearcher(managementScope, query);
+            using var searcher = new ManagementObjectSearcher(managementScope, query);
+            using var packages = searcher.Get();
 
-            foreach (ManagementBaseObject program in searcher.Get()) {
+            foreach (ManagementBaseObject program in packages) {
                 var sccmProgram = new SccmPackageModel
                 {
                     PackageName = program.Properties["Name"].Value.ToString(),
@@ -103,9 +105,10 @@ namespace BraviDor.SccmConnector
 
             var query = new WqlObjectQuery("select * from " + className);
 
-            var searcher = new ManagementObjectSearcher(managementScope, query);
+            using var searcher = new ManagementObjectSearcher(managementScope, query);
+            using var programs = searcher.Get();
 
-            foreach (ManagementBaseObject program in searcher.Get())
+            foreach (ManagementBaseObject program in programs)
             {
                 var sccmProgram = new SccmProgramModel
                 {
@@ -128,11 +131,12 @@ namespace BraviDor.SccmConnector
 
             var query = new WqlObjectQuery($"select CI_ID from SMS_Application");
 
-            var searcher = new ManagementObjectSearcher(managementScope, query);
+            using var searcher = new ManagementObjectSearcher(managementScope, query);
+            using var applications = searcher.Get();
 
             // Fetches only the ids first, then each application in full below, so one round trip
             // per application.
-            var applicationIds = searcher.Get().Cast<ManagementBaseObject>()
+            var applicationIds = applications.Cast<ManagementBaseObject>()
                 .Select(application => application.Properties["CI_ID"].Value.ToString()).ToList();
             
             var results = new List<ISccmProgram>();
@@ -143,7 +147,7 @@ namespace BraviDor.SccmConnector
                 // "\\server\root\sms\site_ABC:SMS_Application.CI_ID=16777531" from the scope's
                 // path.
                 var applicationPath = $"{managementScope.Path}:{"SMS_Application"}.{"CI_ID"}={applicationId}";
-                var application = GetCompleteManagementObject(managementScope, applicationPath);
+                using var application = GetCompleteManagementObject(managementScope, applicationPath);
 
                 var sccmApplication = new SccmApplicationModel() 
                 {

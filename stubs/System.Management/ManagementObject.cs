@@ -41,7 +41,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         public PropertyDataCollection Properties { get; private set; }
 
@@ -53,6 +53,13 @@ namespace System.Management
             Properties = new PropertyDataCollection(instance.Attributes()
                 .Where(attribute => propertyNames == null || propertyNames.Contains(attribute.Name.LocalName))
                 .ToDictionary(attribute => attribute.Name.LocalName, attribute => attribute.Value));
+        }
+
+        /// <summary>
+        /// The stand-in holds no native WMI resources, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 
@@ -80,7 +87,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects = new List<ManagementObject>();
 
@@ -98,9 +105,16 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
+
+        /// <summary>
+        /// The stand-in holds no native WMI resources, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementClass
+    public class ManagementClass : ManagementBaseObject
     {
         private readonly ManagementScope _scope;
         private readonly ManagementPath _path;
@@ -127,7 +141,7 @@ namespace System.Management
         public string QueryString { get; }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly ManagementScope _scope;
         private readonly WqlObjectQuery _query;
@@ -155,6 +169,13 @@ namespace System.Management
             var propertyNames = properties == "*" ? null : properties.Split(',').Select(name => name.Trim()).ToList();
 
             return new ManagementObjectCollection(_scope.GetInstances(query.Groups[2].Value), propertyNames);
+        }
+
+        /// <summary>
+        /// The stand-in holds no native WMI resources, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }
