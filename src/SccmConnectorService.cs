@@ -54,16 +54,16 @@ namespace BraviDor.SccmConnector
             using var sccmLookupClass = new ManagementClass(managementScope, new ManagementPath(className), null);
             using var instanceCollection = sccmLookupClass.GetInstances();
             
-            var instances = instanceCollection.Cast<ManagementObject>().FirstOrDefault();
+            var providerLocation = instanceCollection.Cast<ManagementObject>().FirstOrDefault();
 
-            if (instances == null)
+            if (providerLocation == null)
             {
                 throw new InvalidServerConfigurationException(string.Format(NoClassMessage, className));
             }
 
             // Throws if SiteCode is null; the value becomes the "site_" suffix of every later
             // scope path.
-            return instances.Properties["SiteCode"].Value.ToString();
+            return providerLocation.Properties["SiteCode"].Value.ToString();
         }
 
         private List<SccmPackageModel> GetSccmPackages(string siteCode)
@@ -80,16 +80,16 @@ namespace BraviDor.SccmConnector
             using var searcher = new ManagementObjectSearcher(managementScope, query);
             using var packages = searcher.Get();
 
-            foreach (ManagementBaseObject program in packages) {
-                var sccmProgram = new SccmPackageModel
+            foreach (ManagementBaseObject package in packages) {
+                var sccmPackage = new SccmPackageModel
                 {
-                    PackageName = program.Properties["Name"].Value.ToString(),
-                    PackageId = program.Properties["PackageID"].Value.ToString(),
+                    PackageName = package.Properties["Name"].Value.ToString(),
+                    PackageId = package.Properties["PackageID"].Value.ToString(),
                 };
 
-                results.Add(sccmProgram);
+                results.Add(sccmPackage);
 
-                Console.WriteLine("Package name: " + sccmProgram.PackageName + ". Package id: " + sccmProgram.PackageId + ".");
+                Console.WriteLine("Package name: " + sccmPackage.PackageName + ". Package id: " + sccmPackage.PackageId + ".");
             }
 
             return results;
