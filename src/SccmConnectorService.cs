@@ -129,7 +129,7 @@ namespace BraviDor.SccmConnector
         {
             var managementScope = GetManagementScope(siteCode);
 
-            var query = new WqlObjectQuery($"select CI_ID from SMS_Application");
+            var query = new WqlObjectQuery("select CI_ID from SMS_Application");
 
             using var searcher = new ManagementObjectSearcher(managementScope, query);
             using var applications = searcher.Get();
@@ -146,7 +146,7 @@ namespace BraviDor.SccmConnector
                 // Builds a key path such as
                 // "\\server\root\sms\site_ABC:SMS_Application.CI_ID=16777531" from the scope's
                 // path.
-                var applicationPath = $"{managementScope.Path}:{"SMS_Application"}.{"CI_ID"}={applicationId}";
+                var applicationPath = $"{managementScope.Path}:SMS_Application.CI_ID={applicationId}";
                 using var application = GetCompleteManagementObject(managementScope, applicationPath);
 
                 var sccmApplication = new SccmApplicationModel() 
@@ -171,10 +171,9 @@ namespace BraviDor.SccmConnector
         private ManagementObject GetCompleteManagementObject(ManagementScope scope, string objectManagementPath)
         {
             var objMgt = new ManagementObject();
-            var objPath = new ManagementPath(objectManagementPath);
 
             objMgt.Scope = scope;
-            objMgt.Path = objPath;
+            objMgt.Path = new ManagementPath(objectManagementPath);
             // Get() loads the full instance; a query result may lack properties such as
             // LocalizedDisplayName.
             objMgt.Get();
